@@ -936,7 +936,7 @@ namespace DRAVEVIO.FI.EventDispatcher
 					// Comment lines ("#"), NUL padding, bare CR lines and empty lines are skipped
 					// before the result array is sized, so the array holds exactly one entry per
 					// data line.
-					if (!str.StartsWith("#") && !str.StartsWith("\0") && !str.StartsWith("\r") && str != "")
+					if (!str.StartsWith("#") && !str.StartsWith("\0", StringComparison.Ordinal) && !str.StartsWith("\r") && str != "")
 						allEvents.Add(str);
 				}
 
