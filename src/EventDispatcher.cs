@@ -87,6 +87,8 @@ namespace DRAVEVIO.FI.EventDispatcher
 			ArrayList				longLogEvents	= new ArrayList();
 			bool isOfflineMode						= false;
 			
+			if ((ReaderThread != null) && ReaderThread.IsAlive)
+				ReaderThread.Join();
 			isOfflineMode = ReadEventLog(out shortEventLog);
 
 			if ( shortEventLog == null || !isOfflineMode)
@@ -99,15 +101,14 @@ namespace DRAVEVIO.FI.EventDispatcher
 			
 			foreach (PCMEventListEntry evt in shortEventLog)
 			{
-				// The duplicate key is the signal Guid text joined to the timestamp text. Two
-				// entries that differ only below the resolution of DateTime.ToString() therefore
-				// count as one event.
-				if ( !alreadySentEvents.Contains(evt.SignalGuid.ToString() + evt.Timestamp.ToString()) )
+				// The duplicate key is the signal Guid text joined to the timestamp's ticks, so
+				// only entries with the same code at the same instant count as one event.
+				if ( !alreadySentEvents.Contains(evt.SignalGuid.ToString() + evt.Timestamp.Ticks.ToString()) )
 				{
 					longLogEvents.Add(evt);
 					// The key is recorded as soon as the entry is accepted, before mapping, so a
 					// later failure in mapping still leaves the event marked as already sent.
-					this.alreadySentEvents.Add(evt.SignalGuid.ToString() + evt.Timestamp.ToString() , true);
+					this.alreadySentEvents.Add(evt.SignalGuid.ToString() + evt.Timestamp.Ticks.ToString() , true);
 				}
 			}
 
@@ -204,8 +205,10 @@ namespace DRAVEVIO.FI.EventDispatcher
 					// The poll timer is stopped during a foreground read so that a tick cannot
 					// start a second reader on the same session while this call is in progress.
 					this.timerPollInterval.Enabled = false;
-					if ((ReaderThread != null) && ReaderThread.ThreadState == ThreadState.Running)
-						ReaderThread.Suspend();
+					// A background pass in progress, also one waiting for a device reply, is awaited,
+					// because both reads share the session, its wait handles and job state.
+					if ((ReaderThread != null) && ReaderThread.IsAlive)
+						ReaderThread.Join();
 			
 					bool offlineMode = false;
 					offlineMode = ReadEventLog(out shortEventLog);
@@ -214,15 +217,16 @@ namespace DRAVEVIO.FI.EventDispatcher
 					{ 
 						events = null;
 						moreEventsAvailable = false;
+						this.timerPollInterval.Enabled = true;
 						return false;
 					}
 		
 					foreach (PCMEventListEntry evt in shortEventLog)
 					{
-						if (!alreadySentEvents.Contains(evt.SignalGuid.ToString() + evt.Timestamp.ToString()))
+						if (!alreadySentEvents.Contains(evt.SignalGuid.ToString() + evt.Timestamp.Ticks.ToString()))
 						{
 							longLogEvents.Add(evt);
-							this.alreadySentEvents.Add(evt.SignalGuid.ToString() + evt.Timestamp.ToString() , true);
+							this.alreadySentEvents.Add(evt.SignalGuid.ToString() + evt.Timestamp.Ticks.ToString() , true);
 						}
 					}
 
@@ -269,10 +273,10 @@ namespace DRAVEVIO.FI.EventDispatcher
 				else
 				{
 					this.timerPollInterval.Enabled = false;
-					// This variant aborts the background reader instead of suspending it, so that
-					// reader's pass is lost and the next timer tick starts a fresh one.
-					if ( (ReaderThread != null) && ReaderThread.ThreadState == ThreadState.Running ) 
-						ReaderThread.Abort();
+					// As in the other variant, a background pass in progress is awaited before the
+					// device is read.
+					if ( (ReaderThread != null) && ReaderThread.IsAlive ) 
+						ReaderThread.Join();
 
 					bool ofllineMode = false;
 
@@ -282,15 +286,16 @@ namespace DRAVEVIO.FI.EventDispatcher
 					{ 
 						events = null;
 						moreEventsAvailable = false;
+						this.timerPollInterval.Enabled = true;
 						return false;
 					}
 
 					foreach(PCMEventListEntry evt in shortEventLog)
 					{
-						if(!alreadySentEvents.Contains(evt.SignalGuid.ToString() + evt.Timestamp.ToString()))
+						if(!alreadySentEvents.Contains(evt.SignalGuid.ToString() + evt.Timestamp.Ticks.ToString()))
 						{
 							longLogEvents.Add(evt);
-							this.alreadySentEvents.Add(evt.SignalGuid.ToString() + evt.Timestamp.ToString(), true);
+							this.alreadySentEvents.Add(evt.SignalGuid.ToString() + evt.Timestamp.Ticks.ToString(), true);
 						}
 					}
 
@@ -1019,10 +1024,8 @@ namespace DRAVEVIO.FI.EventDispatcher
 					string eventID				= "";
 					if (internalEvents.Length > 1)
 					{
-						// Once any line has used defaults, every later line gets the fixed
-						// all-ones Guid, because messageDisplayed is never cleared inside the
-						// loop.
-						if(!messageDisplayed)
+						// A line that needed a default date or time gets the fixed all-ones Guid.
+						if(internalEvents.Length > 3 && dateTime2[2].Length > 2)
 							eventID					= internalEvents[0] + internalEvents[1];
 						else
 							eventID					= "11111111111111111111111111111111";
@@ -1109,6 +1112,8 @@ namespace DRAVEVIO.FI.EventDispatcher
 			ArrayList				longLogEvents	= new ArrayList();
 			bool isOfflineMode						= false;
 
+			if ((ReaderThread != null) && ReaderThread.IsAlive)
+				ReaderThread.Join();
 			isOfflineMode = ReadEventLog(out shortEventLog);
 
 			if ( shortEventLog == null || !isOfflineMode)
@@ -1120,10 +1125,10 @@ namespace DRAVEVIO.FI.EventDispatcher
 
 			foreach (PCMEventListEntry evt in shortEventLog)
 			{
-				if ( !alreadySentEvents.Contains(evt.SignalGuid.ToString() + evt.Timestamp.ToString()) )
+				if ( !alreadySentEvents.Contains(evt.SignalGuid.ToString() + evt.Timestamp.Ticks.ToString()) )
 				{
 					longLogEvents.Add(evt);
-					this.alreadySentEvents.Add(evt.SignalGuid.ToString() + evt.Timestamp.ToString() , true);
+					this.alreadySentEvents.Add(evt.SignalGuid.ToString() + evt.Timestamp.Ticks.ToString() , true);
 				}
 			}
 
@@ -1216,7 +1221,7 @@ namespace DRAVEVIO.FI.EventDispatcher
 
 		public void Dispose()
 		{
-
+			timerPollInterval.Dispose();
 		}
 
 		/// <summary>
@@ -1238,9 +1243,8 @@ namespace DRAVEVIO.FI.EventDispatcher
 		{
         
 			// The periodic reader holds the lock on this instance for the whole read, so
-			// overlapping timer ticks run one at a time. The other public readers do not take this
-			// lock, so they guard the shared state only by suspending or aborting the reader
-			// thread.
+			// overlapping timer ticks run one at a time. The public readers do not take this lock;
+			// they wait for the reader thread to end before they read the device.
 			lock(this)
 			{
 				try
@@ -1258,10 +1262,10 @@ namespace DRAVEVIO.FI.EventDispatcher
 
 					foreach (PCMEventListEntry evt in shortEventLog)
 					{
-						if (!alreadySentEvents.Contains(evt.SignalGuid.ToString() + evt.Timestamp.ToString()))
+						if (!alreadySentEvents.Contains(evt.SignalGuid.ToString() + evt.Timestamp.Ticks.ToString()))
 						{
 							longLogEvents.Add(evt);
-							this.alreadySentEvents.Add(evt.SignalGuid.ToString() + evt.Timestamp.ToString() , true);
+							this.alreadySentEvents.Add(evt.SignalGuid.ToString() + evt.Timestamp.Ticks.ToString() , true);
 						}
 					}
 

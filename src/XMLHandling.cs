@@ -134,8 +134,10 @@ namespace DRAVEVIO.FI.EventDispatcher
         /// </summary>
         public void CleanXMLHandling()
         {
+            if (resManager != null)
+                resManager.ReleaseAllResources();
             resManager = null ;
-            XDoc = null ;
+            XDoc.RemoveAll();
             XMLNavigator = null;
             XMLPath = null;
             ResourcePath = null;

@@ -71,14 +71,15 @@ namespace DRAVEVIO.FI.EventDispatcher.Tests
 		[Fact]
 		public void GetAllEventsGivesEachLogLineOnceAndDefaultsForMissingFields()
 		{
-			File.AppendAllText(logPath, "7\tE3\n");
+			File.AppendAllText(logPath, "7\tE3\n7\tE5\t2026-12-1\t9:15:0.500\n");
 			Init();
 
 			PCMEventListEntry[] events = ReadAll();
-			Assert.Equal(new[] { "7/E1", "7/E2", "7/E3" }, events.Select(e => e.SignalName));
+			Assert.Equal(new[] { "7/E1", "7/E2", "7/E3", "7/E5" }, events.Select(e => e.SignalName));
 			Assert.Equal(new DateTime(2026, 12, 1, 8, 5, 3, 250), events[0].Timestamp);
 			Assert.Equal(new DateTime(1969, 1, 1, 1, 1, 1, 1), events[2].Timestamp);
 			Assert.Equal(new Guid("11111111111111111111111111111111"), events[2].SignalGuid);
+			Assert.Equal(new Guid("7E511111111111111111111111111111"), events[3].SignalGuid);
 
 			Assert.Empty(ReadAll());
 		}
@@ -105,11 +106,28 @@ namespace DRAVEVIO.FI.EventDispatcher.Tests
 			Assert.Equal("7/E4", Assert.Single(ReadAfter()).SignalName);
 		}
 
-		[Fact]
-		public void PollingSignalsAnAppendedLineThatTheNextReadHandsBack()
+		/// <summary>
+		/// A time-based read that finds the relay offline, through either of its two forms, leaves
+		/// polling running.
+		/// </summary>
+		[Theory]
+		[InlineData(null)]
+		[InlineData("interface")]
+		[InlineData("class")]
+		public void PollingSignalsAnAppendedLineThatTheNextReadHandsBack(string failedReadFirst)
 		{
 			Init();
 			ReadAll();
+			if (failedReadFirst != null)
+			{
+				PCMEventListEntry[] none;
+				bool more;
+				node.Relay.Online = false;
+				Assert.False(failedReadFirst == "interface"
+					? dispatcher.GetEventsAfterStartTimeFromIED(node, DateTime.Now, out none, out more)
+					: ((EventDispatcher)dispatcher).GetEventsAfterStartTimeFromIED(node, PCMEventType.Trigger, DateTime.Now, out none, out more));
+				node.Relay.Online = true;
+			}
 			ManualResetEvent signalled = new ManualResetEvent(false);
 			dispatcher.OnNewIEDEventsAvailable += e => signalled.Set();
 			System.Windows.Forms.Timer timer = (System.Windows.Forms.Timer)typeof(EventDispatcher)
@@ -153,6 +171,22 @@ namespace DRAVEVIO.FI.EventDispatcher.Tests
 			Assert.Equal("Operated", events[0].StatusText);
 			Assert.Equal("Trip command to the circuit breaker", events[0].CustomInfoText);
 			Assert.Equal("7/E1", events[1].SignalName);
+		}
+
+		[Fact]
+		public void DescriptionsLoadAgainAfterCleaning()
+		{
+			string events		= Path.Combine(Path.GetDirectoryName(typeof(PCMObjectType).Assembly.Location), "Events");
+			string xmlPath		= Path.Combine(events, "SIMEventMonitoring.xml");
+			string resPath		= Path.Combine(events, "Language support", "EN", "IEC", "SIMEventMonitoring.resources");
+			XMLHandling handling	= new XMLHandling();
+			handling.InitXMLHandling(xmlPath, resPath);
+			handling.CleanXMLHandling();
+			handling.InitXMLHandling(xmlPath, resPath);
+
+			PCMEventListEntry entry = new PCMEventListEntry();
+			Assert.True(handling.GetEventTexts(ref entry, "1/E2"));
+			Assert.Equal("Overcurrent stage I>", entry.SignalName);
 		}
 
 		private void Init()
