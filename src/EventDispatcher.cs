@@ -179,7 +179,7 @@ namespace DRAVEVIO.FI.EventDispatcher
 			// The capability value is set before the online probe, so the caller receives 5 even
 			// when the method returns false.
 			eventHandlingCapabilities = 5;
-			if (! this.IsDeviceOline(nso))
+			if (! this.IsDeviceOnline(nso))
 			{ 
 				PCMToolMessage message = new PCMToolMessage(resourceManager.GetString("deviceOffline"), Category.Information, "", nso.Caption);
 				return false;
@@ -734,7 +734,7 @@ namespace DRAVEVIO.FI.EventDispatcher
 		#region IED handling private functions
 
 		// Private utility functions
-		private bool IsDeviceOline(IPCMNavigatorStructureObject nso)
+		private bool IsDeviceOnline(IPCMNavigatorStructureObject nso)
 		{		
 			string[] SPAAddress		= new string[1];
 			string[] spaEvents;
@@ -842,7 +842,7 @@ namespace DRAVEVIO.FI.EventDispatcher
 					{
 						new PCMToolMessage(resourceManager.GetString("errorInLogFileRead") + " " + e.Message, Category.Error, "", this.refNso.Caption);
 
-						if (this.IsDeviceOline(this.refNso) == false)
+						if (this.IsDeviceOnline(this.refNso) == false)
 							new PCMToolMessage(resourceManager.GetString("deviceOffline"), Category.Information, "", this.refNso.Caption);																																  
 
 						return false;
@@ -853,7 +853,7 @@ namespace DRAVEVIO.FI.EventDispatcher
 					// file text came back and the device also fails the online check. If the
 					// device is still online with no file text, parsing goes ahead.
 					if (spaEvents == null || spaEvents[0] == null)
-					if (!this.IsDeviceOline(this.refNso))
+					if (!this.IsDeviceOnline(this.refNso))
 					{			
 						new PCMToolMessage(resourceManager.GetString("deviceOffline"), Category.Information, "", this.refNso.Caption);
 						return false;
@@ -879,7 +879,7 @@ namespace DRAVEVIO.FI.EventDispatcher
 					// Here the flag never showed a ready log within the three polls. The method
 					// returns false only if the device is offline; otherwise it falls through and
 					// returns true with events still null.
-					if (this.IsDeviceOline(this.refNso) == false)
+					if (this.IsDeviceOnline(this.refNso) == false)
 					{
 						new PCMToolMessage(resourceManager.GetString("deviceOffline"), Category.Information, "", this.refNso.Caption);
 						return false;
@@ -890,7 +890,7 @@ namespace DRAVEVIO.FI.EventDispatcher
 			{
 				new PCMToolMessage(resourceManager.GetString("errorInLogFileRead"), Category.Error, "", this.refNso.Caption);
 
-				if (this.IsDeviceOline(this.refNso) == false)
+				if (this.IsDeviceOnline(this.refNso) == false)
 					new PCMToolMessage(resourceManager.GetString("deviceOffline"), Category.Information, "", this.refNso.Caption);
 
 				return false;
