@@ -85,13 +85,13 @@ namespace DRAVEVIO.FI.EventDispatcher
 		{
 			PCMEventListEntry[]		shortEventLog;
 			ArrayList				longLogEvents	= new ArrayList();
-			bool isOfflineMode						= false;
+			bool logRead							= false;
 			
 			if ((ReaderThread != null) && ReaderThread.IsAlive)
 				ReaderThread.Join();
-			isOfflineMode = ReadEventLog(out shortEventLog);
+			logRead = ReadEventLog(out shortEventLog);
 
-			if ( shortEventLog == null || !isOfflineMode)
+			if ( shortEventLog == null || !logRead)
 			{ 
 				events = null;
 
@@ -210,10 +210,10 @@ namespace DRAVEVIO.FI.EventDispatcher
 					if ((ReaderThread != null) && ReaderThread.IsAlive)
 						ReaderThread.Join();
 			
-					bool offlineMode = false;
-					offlineMode = ReadEventLog(out shortEventLog);
+					bool logRead = false;
+					logRead = ReadEventLog(out shortEventLog);
 
-					if (shortEventLog == null || !offlineMode)
+					if (shortEventLog == null || !logRead)
 					{ 
 						events = null;
 						moreEventsAvailable = false;
@@ -278,11 +278,11 @@ namespace DRAVEVIO.FI.EventDispatcher
 					if ( (ReaderThread != null) && ReaderThread.IsAlive ) 
 						ReaderThread.Join();
 
-					bool ofllineMode = false;
+					bool logRead = false;
 
-					ofllineMode = ReadEventLog(out shortEventLog);
+					logRead = ReadEventLog(out shortEventLog);
 
-					if (shortEventLog == null || !ofllineMode)
+					if (shortEventLog == null || !logRead)
 					{ 
 						events = null;
 						moreEventsAvailable = false;
@@ -1110,13 +1110,13 @@ namespace DRAVEVIO.FI.EventDispatcher
 		{
 			PCMEventListEntry[]		shortEventLog;
 			ArrayList				longLogEvents	= new ArrayList();
-			bool isOfflineMode						= false;
+			bool logRead							= false;
 
 			if ((ReaderThread != null) && ReaderThread.IsAlive)
 				ReaderThread.Join();
-			isOfflineMode = ReadEventLog(out shortEventLog);
+			logRead = ReadEventLog(out shortEventLog);
 
-			if ( shortEventLog == null || !isOfflineMode)
+			if ( shortEventLog == null || !logRead)
 			{ 
 				events = null;
 				moreEventsAvailable = false;
@@ -1250,12 +1250,12 @@ namespace DRAVEVIO.FI.EventDispatcher
 				try
 				{
 					PCMEventListEntry[]		shortEventLog;
-					bool offlineMode		= false;
+					bool logRead			= false;
 					ArrayList				longLogEvents	= new ArrayList();
 			
-					offlineMode				= ReadEventLog(out shortEventLog);
+					logRead					= ReadEventLog(out shortEventLog);
 
-					if (shortEventLog == null || !offlineMode)
+					if (shortEventLog == null || !logRead)
 					{ 
 						return;
 					}
