@@ -906,21 +906,21 @@ namespace DRAVEVIO.FI.EventDispatcher
 			PCMEventListEntry[]		returnValue;
 			bool messageDisplayed	= false;
 			ArrayList allEvents		= new ArrayList();
-			string seperator        = "\n";
-			char[] charSeperator;
+			string separator        = "\n";
+			char[] charSeparator;
 			string[] IEDEvents;
 			string[] internalEvents;
 			int counter             = 0;
 
 			// Events file path creation
-			string FILE_PATH = System.IO.Path.Combine(this.refNso.Kernel.PCMDataLocation, "FIConPackImportedCID");
-			string fileName	 = System.IO.Path.Combine(FILE_PATH,FILE_NAME);
+			string folderPath = System.IO.Path.Combine(this.refNso.Kernel.PCMDataLocation, "FIConPackImportedCID");
+			string fileName	 = System.IO.Path.Combine(folderPath,FILE_NAME);
 
 			// remove file if exists
 			try
 			{
-				if (! System.IO.Directory.Exists(FILE_PATH))
-					System.IO.Directory.CreateDirectory(FILE_PATH);
+				if (! System.IO.Directory.Exists(folderPath))
+					System.IO.Directory.CreateDirectory(folderPath);
 
 				if (File.Exists(fileName))
 					File.Delete(fileName);
@@ -934,7 +934,7 @@ namespace DRAVEVIO.FI.EventDispatcher
 					allEventsWriter.Close();
 				}
 
-				IEDEvents = events.Split(seperator.ToCharArray());
+				IEDEvents = events.Split(separator.ToCharArray());
 
 				foreach (string str in IEDEvents)
 				{
@@ -945,8 +945,8 @@ namespace DRAVEVIO.FI.EventDispatcher
 						allEvents.Add(str);
 				}
 
-				seperator = "\t";
-				charSeperator = seperator.ToCharArray();
+				separator = "\t";
+				charSeparator = separator.ToCharArray();
 
 				returnValue = new PCMEventListEntry[allEvents.Count];
 			}
@@ -960,23 +960,23 @@ namespace DRAVEVIO.FI.EventDispatcher
 			char[] HourMinSec;
 			string[] val;
 			string[] date;
-			string[] dateTime2;
+			string[] timeParts;
 			string tempTime2;
-			char[] dateTime2Char;
-			string[] firstPartA;
+			char[] secondSeparator;
+			string[] secondParts;
 			char[] removeR;
 			foreach (string str in allEvents)
 			{
 				try
 				{
 					internalEvents				= null;
-					internalEvents				= str.Split(charSeperator);
+					internalEvents				= str.Split(charSeparator);
 
 					HourMinSec					= ":".ToCharArray();
-					dateTime2					= new string[3];
+					timeParts					= new string[3];
 					val							= new string[4];
 					date						= new string[3];
-					firstPartA					= new string[2];
+					secondParts					= new string[2];
 
 					// Each line is split on tabs. Fields 0 and 1 form the signal code, field 2 is
 					// the date as Y-M-D, and field 3 is the time as H:M:S.fff. When a field is
@@ -993,39 +993,39 @@ namespace DRAVEVIO.FI.EventDispatcher
 					}
 
 					if(internalEvents.Length > 3)
-						dateTime2				= internalEvents[3].Split(HourMinSec);
+						timeParts				= internalEvents[3].Split(HourMinSec);
 					else
 					{
 						messageDisplayed		= true;
-						dateTime2[0]			= "01";
-						dateTime2[1]			= "01";
-						dateTime2[2]			= "01.001";
+						timeParts[0]			= "01";
+						timeParts[1]			= "01";
+						timeParts[2]			= "01.001";
 					}
 					tempTime2					= ".";
-					dateTime2Char				= tempTime2.ToCharArray();
+					secondSeparator				= tempTime2.ToCharArray();
 					// The seconds part is split on "." only when it is longer than 2 characters.
 					// For example, "05.123" gives second 5 and millisecond 123.
-					if(dateTime2[2].Length > 2)
-						firstPartA				= dateTime2[2].Split(dateTime2Char);
+					if(timeParts[2].Length > 2)
+						secondParts				= timeParts[2].Split(secondSeparator);
 					else
 					{
 						messageDisplayed		= true;
-						firstPartA[0]			= "01";
-						firstPartA[1]			= "001";
+						secondParts[0]			= "01";
+						secondParts[1]			= "001";
 					}
 					removeR						= "\r".ToCharArray();
-					val[0]						= dateTime2[0];
-					val[1]						= dateTime2[1];
-					val[2]						= firstPartA[0];
-					val[3]						= firstPartA[1].TrimEnd(removeR);
+					val[0]						= timeParts[0];
+					val[1]						= timeParts[1];
+					val[2]						= secondParts[0];
+					val[3]						= secondParts[1].TrimEnd(removeR);
 
-					DateTime date25				= new DateTime(Convert.ToInt32(date[0]), Convert.ToInt32(date[1]), Convert.ToInt32(date[2]), Convert.ToInt32(val[0]), Convert.ToInt32(val[1]), Convert.ToInt32(val[2]), Convert.ToInt32(val[3]));
+					DateTime timestamp			= new DateTime(Convert.ToInt32(date[0]), Convert.ToInt32(date[1]), Convert.ToInt32(date[2]), Convert.ToInt32(val[0]), Convert.ToInt32(val[1]), Convert.ToInt32(val[2]), Convert.ToInt32(val[3]));
 
 					string eventID				= "";
 					if (internalEvents.Length > 1)
 					{
 						// A line that needed a default date or time gets the fixed all-ones Guid.
-						if(internalEvents.Length > 3 && dateTime2[2].Length > 2)
+						if(internalEvents.Length > 3 && timeParts[2].Length > 2)
 							eventID					= internalEvents[0] + internalEvents[1];
 						else
 							eventID					= "11111111111111111111111111111111";
@@ -1043,11 +1043,11 @@ namespace DRAVEVIO.FI.EventDispatcher
 					eventID							= eventID.PadRight(32, '1');
 
 					if (internalEvents.Length > 1)
-						returnValue[counter] = new PCMEventListEntry(PCMEventType.Trigger,PCMEventStatus.Started, date25, new Guid(this.refNso.Dso.GuidValue), new Guid(eventID), internalEvents[0] + "/" + internalEvents[1], "", "", "");
+						returnValue[counter] = new PCMEventListEntry(PCMEventType.Trigger,PCMEventStatus.Started, timestamp, new Guid(this.refNso.Dso.GuidValue), new Guid(eventID), internalEvents[0] + "/" + internalEvents[1], "", "", "");
 					else
 					{
 						messageDisplayed			= true;
-						returnValue[counter] = new PCMEventListEntry(PCMEventType.Trigger,PCMEventStatus.Started, date25, new Guid(this.refNso.Dso.GuidValue), new Guid(eventID), "0/E0", "", "", "");
+						returnValue[counter] = new PCMEventListEntry(PCMEventType.Trigger,PCMEventStatus.Started, timestamp, new Guid(this.refNso.Dso.GuidValue), new Guid(eventID), "0/E0", "", "", "");
 					}
 					counter++;
 				}
@@ -1056,8 +1056,8 @@ namespace DRAVEVIO.FI.EventDispatcher
 					// Any line that cannot be parsed still produces an entry with a fixed time and
 					// Guid. Because of this, returnValue never contains null slots and counter
 					// stays in step with allEvents.
-					DateTime date24		= new DateTime(1969,1,1,1,1,1,1);
-					returnValue[counter] = new PCMEventListEntry(PCMEventType.Trigger,PCMEventStatus.Started, date24, new Guid(this.refNso.Dso.GuidValue), new Guid("11111111111111111111111111111111"), "0/E0", "", "", "");
+					DateTime defaultTimestamp	= new DateTime(1969,1,1,1,1,1,1);
+					returnValue[counter] = new PCMEventListEntry(PCMEventType.Trigger,PCMEventStatus.Started, defaultTimestamp, new Guid(this.refNso.Dso.GuidValue), new Guid("11111111111111111111111111111111"), "0/E0", "", "", "");
 					counter++;
 				}
 			}
