@@ -331,7 +331,7 @@ namespace DRAVEVIO.FI.EventDispatcher
 		/// <returns>True on success</returns>
 		public bool GetSingleEventFromIED(IPCMNavigatorStructureObject nso, PCMEventType eventType, out PCMEventListEntry eventEntry, out bool moreEventsAvailable) 
 		{
-			eventEntry = new PCMEventListEntry(PCMEventType.Trigger, PCMEventStatus.Started, DateTime.Now, new Guid(nso.Dso.GuidValue), new Guid("11111111111111111111111111111111"), "TestEvent 1", (object)42, "Test Status 1", "Test Info 1"); 
+			eventEntry = new PCMEventListEntry(PCMEventType.Trigger, PCMEventStatus.Started, DateTime.Now, new Guid(nso.Dso.GuidValue), new Guid("11111111111111111111111111111111"), "TestEvent 1", 42, "Test Status 1", "Test Info 1"); 
 			moreEventsAvailable = false;
 			return false;			
 		}
@@ -395,8 +395,6 @@ namespace DRAVEVIO.FI.EventDispatcher
 				
 			if (password.Length != 0)
 			{
-				jobDesc = new PCMParameterDescription[SPAAddress.Length];
-
 				for (int i = 0; i < SPAAddress.Length; i++)
 				{
 					jobDesc[i] = new PCMParameterDescription(SPAAddress[i]);
@@ -604,8 +602,6 @@ namespace DRAVEVIO.FI.EventDispatcher
 				
 			if (password.Length != 0)
 			{
-				jobDesc = new PCMParameterDescription[SPAAddress.Length];
-
 				for (int i = 0; i < SPAAddress.Length; i++)
 				{
 					jobDesc[i] = new PCMParameterDescription(SPAAddress[i], WriteValues[i]);
@@ -789,7 +785,6 @@ namespace DRAVEVIO.FI.EventDispatcher
 				// wait for a ready log is about 3 seconds.
 				for (int count = 0; count < 3; count++)
 				{
-					spaEvents		= null;
 					ReadIEDParameters(this.refNso, SPAAddress, out spaEvents);
 					if (spaEvents[0] != null)
 					{
@@ -961,7 +956,6 @@ namespace DRAVEVIO.FI.EventDispatcher
 			string[] val;
 			string[] date;
 			string[] timeParts;
-			string tempTime2;
 			char[] secondSeparator;
 			string[] secondParts;
 			char[] removeR;
@@ -969,7 +963,6 @@ namespace DRAVEVIO.FI.EventDispatcher
 			{
 				try
 				{
-					internalEvents				= null;
 					internalEvents				= str.Split(charSeparator);
 
 					HourMinSec					= ":".ToCharArray();
@@ -1001,8 +994,7 @@ namespace DRAVEVIO.FI.EventDispatcher
 						timeParts[1]			= "01";
 						timeParts[2]			= "01.001";
 					}
-					tempTime2					= ".";
-					secondSeparator				= tempTime2.ToCharArray();
+					secondSeparator				= ".".ToCharArray();
 					// The seconds part is split on "." only when it is longer than 2 characters.
 					// For example, "05.123" gives second 5 and millisecond 123.
 					if(timeParts[2].Length > 2)
@@ -1095,8 +1087,7 @@ namespace DRAVEVIO.FI.EventDispatcher
 		/// </summary>
 		private string GetConPackRootDirectory(IPCMNavigatorStructureObject nso)
 		{
-			string oReturn	= "";
-			oReturn			= System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetAssembly(nso.PCMObjectType.GetType()).Location);
+			string oReturn	= System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetAssembly(nso.PCMObjectType.GetType()).Location);
 			// When the plug-in assembly sits one level inside a "PCMFrame" folder, the ConPack
 			// root is taken two levels up. Otherwise the assembly's own folder is used. The name
 			// comparison ignores case.
@@ -1153,7 +1144,7 @@ namespace DRAVEVIO.FI.EventDispatcher
 				PCMEventStatus.DataFlag, 
 				new DateTime(1979, 6, 8,9,3,1,1), 
 				new Guid(nso.Dso.GuidValue), new Guid("11111111111111111111111111111111"),
-				"TestEvent 1", (object)42, "Test Status 1", "Test Info 1");
+				"TestEvent 1", 42, "Test Status 1", "Test Info 1");
 			moreEventsAvailable = false;
 			return false;		
 		}
@@ -1170,7 +1161,7 @@ namespace DRAVEVIO.FI.EventDispatcher
 			XmlTextWriter writer					= new XmlTextWriter(filePath, System.Text.Encoding.UTF8);
 			writer.Formatting						= Formatting.Indented;
 			writer.Indentation						= 1;
-			writer.IndentChar						= (char)9;
+			writer.IndentChar						= '\t';
 			// start a template file 
 			writer.WriteStartDocument();
 			// this is the starting root element of the config file
@@ -1213,7 +1204,6 @@ namespace DRAVEVIO.FI.EventDispatcher
 			}
 
 			xmlHlnd.CleanXMLHandling();
-			xmlHlnd								= null;
 			return returnValue;
 		}
 
