@@ -56,7 +56,7 @@ namespace DRAVEVIO.FI.EventDispatcher
 		private volatile PCMFileDescription	fileJobDesc;
 
 		private IPCMNavigatorStructureObject		refNso;
-		private System.Threading.ManualResetEvent	mre;
+		private System.Threading.ManualResetEvent	parameterEvent;
 		private System.Threading.ManualResetEvent	fileEvent;
 
 		private System.Windows.Forms.Timer			timerPollInterval;
@@ -139,8 +139,8 @@ namespace DRAVEVIO.FI.EventDispatcher
 
 			iCommStatus = 0;
 
-			mre			= new System.Threading.ManualResetEvent(false);
-			fileEvent	= new System.Threading.ManualResetEvent(false);
+			parameterEvent	= new System.Threading.ManualResetEvent(false);
+			fileEvent		= new System.Threading.ManualResetEvent(false);
 
 			refNso				= nso;
 			string shortRelayName = "";
@@ -402,7 +402,7 @@ namespace DRAVEVIO.FI.EventDispatcher
 
 				// The wait handle is reset before the job starts so that a completion signal left
 				// over from an earlier job cannot end this wait early.
-				mre.Reset();
+				parameterEvent.Reset();
 
 				// The normal retry settings are 5 retries at 2000 ms, against a 10 s wait. The
 				// dial-up settings are 9 retries at 10000 ms, against a 90 s wait.
@@ -421,9 +421,9 @@ namespace DRAVEVIO.FI.EventDispatcher
 
 				bool result = false;
 				if(isDialup)
-					result					= mre.WaitOne(90000, false);
+					result					= parameterEvent.WaitOne(90000, false);
 				else
-					result					= mre.WaitOne(10000, false);
+					result					= parameterEvent.WaitOne(10000, false);
 				
 				// Retry settings go back to 1 retry at 1 ms after every job, so each job must set
 				// its own retry values before it starts.
@@ -607,7 +607,7 @@ namespace DRAVEVIO.FI.EventDispatcher
 					jobDesc[i] = new PCMParameterDescription(SPAAddress[i], WriteValues[i]);
 				}
 
-				mre.Reset();
+				parameterEvent.Reset();
 				bool isDialup							= false;
 				try
 				{
@@ -629,9 +629,9 @@ namespace DRAVEVIO.FI.EventDispatcher
 
 				bool result = false;
 				if(isDialup)
-					result					= mre.WaitOne(90000, false);
+					result					= parameterEvent.WaitOne(90000, false);
 				else
-					result					= mre.WaitOne(10000, false);
+					result					= parameterEvent.WaitOne(10000, false);
 
 				communicationWrapper.RetryCount						= 1;
 				communicationWrapper.RetryDelay						= 1;
@@ -695,7 +695,7 @@ namespace DRAVEVIO.FI.EventDispatcher
 			{
 				this.jobStatus		= status;
 				this.jobDesc		= description;
-				mre.Set();
+				parameterEvent.Set();
 			}
 		}
 
@@ -710,7 +710,7 @@ namespace DRAVEVIO.FI.EventDispatcher
 			{
 				this.jobStatus		= status;
 				this.jobDesc		= description;
-				mre.Set();
+				parameterEvent.Set();
 			}
 		}
 
@@ -1179,10 +1179,10 @@ namespace DRAVEVIO.FI.EventDispatcher
 			mappedEvents					= new PCMEventListEntry[shortEvents.Length];
 			int counter						= 0;
 
-			XMLHandling xmlHlnd				= new XMLHandling();
+			XMLHandling xmlHandling			= new XMLHandling();
 			// The description and resource files are reopened on every mapping pass and released
 			// at the end. Paths set in InitEventListHandling are therefore read fresh each time.
-			xmlHlnd.InitXMLHandling(this.XMLPath, this.ResPath);
+			xmlHandling.InitXMLHandling(this.XMLPath, this.ResPath);
 
 			foreach(PCMEventListEntry shortEvent in shortEvents)
 			{
@@ -1190,7 +1190,7 @@ namespace DRAVEVIO.FI.EventDispatcher
 				try
 				{
 					// make call to mapping function
-					if (!xmlHlnd.GetEventTexts(ref tempEvent, shortEvent.SignalName))
+					if (!xmlHandling.GetEventTexts(ref tempEvent, shortEvent.SignalName))
 						new PCMToolMessage(resourceManager.GetString("noLanguageMapping") + ": " + shortEvent.SignalName, Category.Information, "", this.refNso.Caption);
 				}
 				catch(Exception)
@@ -1203,7 +1203,7 @@ namespace DRAVEVIO.FI.EventDispatcher
 				counter++;
 			}
 
-			xmlHlnd.CleanXMLHandling();
+			xmlHandling.CleanXMLHandling();
 			return returnValue;
 		}
 
