@@ -829,9 +829,9 @@ namespace DRAVEVIO.FI.EventDispatcher
 					#region "Read the event log from the IED"
 					try
 					{
-						string[] SPAAddress2			=new string[1];
-						SPAAddress2[0]					= "1M304";
-						ReadFileFromIED(this.refNso, SPAAddress2, out spaEvents, FileType.BinaryFile, "11");
+						string[] fileAddress			=new string[1];
+						fileAddress[0]					= "1M304";
+						ReadFileFromIED(this.refNso, fileAddress, out spaEvents, FileType.BinaryFile, "11");
 					}
 					catch(Exception e)
 					{
@@ -903,8 +903,8 @@ namespace DRAVEVIO.FI.EventDispatcher
 			ArrayList allEvents		= new ArrayList();
 			string separator        = "\n";
 			char[] charSeparator;
-			string[] IEDEvents;
-			string[] internalEvents;
+			string[] eventLines;
+			string[] eventFields;
 			int counter             = 0;
 
 			// Events file path creation
@@ -929,9 +929,9 @@ namespace DRAVEVIO.FI.EventDispatcher
 					allEventsWriter.Close();
 				}
 
-				IEDEvents = events.Split(separator.ToCharArray());
+				eventLines = events.Split(separator.ToCharArray());
 
-				foreach (string str in IEDEvents)
+				foreach (string str in eventLines)
 				{
 					// Comment lines ("#"), NUL padding, bare CR lines and empty lines are skipped
 					// before the result array is sized, so the array holds exactly one entry per
@@ -952,7 +952,7 @@ namespace DRAVEVIO.FI.EventDispatcher
 				return null;
 			}
 
-			char[] HourMinSec;
+			char[] timeSeparator;
 			string[] val;
 			string[] date;
 			string[] timeParts;
@@ -963,9 +963,9 @@ namespace DRAVEVIO.FI.EventDispatcher
 			{
 				try
 				{
-					internalEvents				= str.Split(charSeparator);
+					eventFields					= str.Split(charSeparator);
 
-					HourMinSec					= ":".ToCharArray();
+					timeSeparator				= ":".ToCharArray();
 					timeParts					= new string[3];
 					val							= new string[4];
 					date						= new string[3];
@@ -975,8 +975,8 @@ namespace DRAVEVIO.FI.EventDispatcher
 					// the date as Y-M-D, and field 3 is the time as H:M:S.fff. When a field is
 					// missing, fixed defaults are filled in and messageDisplayed is set so a
 					// single warning is shown after the loop.
-					if( internalEvents.Length > 2)
-						date					= internalEvents[2].Split("-".ToCharArray());
+					if( eventFields.Length > 2)
+						date					= eventFields[2].Split("-".ToCharArray());
 					else
 					{
 						messageDisplayed		= true;
@@ -985,8 +985,8 @@ namespace DRAVEVIO.FI.EventDispatcher
 						date[2]					= "01";
 					}
 
-					if(internalEvents.Length > 3)
-						timeParts				= internalEvents[3].Split(HourMinSec);
+					if(eventFields.Length > 3)
+						timeParts				= eventFields[3].Split(timeSeparator);
 					else
 					{
 						messageDisplayed		= true;
@@ -1014,11 +1014,11 @@ namespace DRAVEVIO.FI.EventDispatcher
 					DateTime timestamp			= new DateTime(Convert.ToInt32(date[0]), Convert.ToInt32(date[1]), Convert.ToInt32(date[2]), Convert.ToInt32(val[0]), Convert.ToInt32(val[1]), Convert.ToInt32(val[2]), Convert.ToInt32(val[3]));
 
 					string eventID				= "";
-					if (internalEvents.Length > 1)
+					if (eventFields.Length > 1)
 					{
 						// A line that needed a default date or time gets the fixed all-ones Guid.
-						if(internalEvents.Length > 3 && timeParts[2].Length > 2)
-							eventID					= internalEvents[0] + internalEvents[1];
+						if(eventFields.Length > 3 && timeParts[2].Length > 2)
+							eventID					= eventFields[0] + eventFields[1];
 						else
 							eventID					= "11111111111111111111111111111111";
 					}
@@ -1034,8 +1034,8 @@ namespace DRAVEVIO.FI.EventDispatcher
 					// handles it.
 					eventID							= eventID.PadRight(32, '1');
 
-					if (internalEvents.Length > 1)
-						returnValue[counter] = new PCMEventListEntry(PCMEventType.Trigger,PCMEventStatus.Started, timestamp, new Guid(this.refNso.Dso.GuidValue), new Guid(eventID), internalEvents[0] + "/" + internalEvents[1], "", "", "");
+					if (eventFields.Length > 1)
+						returnValue[counter] = new PCMEventListEntry(PCMEventType.Trigger,PCMEventStatus.Started, timestamp, new Guid(this.refNso.Dso.GuidValue), new Guid(eventID), eventFields[0] + "/" + eventFields[1], "", "", "");
 					else
 					{
 						messageDisplayed			= true;
