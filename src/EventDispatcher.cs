@@ -181,7 +181,7 @@ namespace DRAVEVIO.FI.EventDispatcher
 			eventHandlingCapabilities = 5;
 			if (! this.IsDeviceOnline(nso))
 			{ 
-				PCMToolMessage message = new PCMToolMessage(resourceManager.GetString("deviceOffline"), Category.Information, "", nso.Caption);
+				new PCMToolMessage(resourceManager.GetString("deviceOffline"), Category.Information, "", nso.Caption);
 				return false;
 			}
 
